@@ -4,7 +4,6 @@ namespace DORRELIO.FindLocation
     using System.IO;
     using System.Xml.Serialization;
     using DORRELIO.Enterprise.Core.CommonTools;
-    using DORRELIO.Enterprise.Core.CommonTools.Conversions;
 
     /// <summary>
     /// Saved with XmlSerializer, which needs the public parameterless constructor. Only the public

@@ -12,7 +12,7 @@ using System.Reflection;
 
 using DORRELIO.GPS.Core.Interfaces;
 using DORRELIO.Enterprise.Core;
-using DORRELIO.Enterprise.Core.Logging;
+using CommonTools = DORRELIO.Enterprise.Core.CommonTools;
 using DORRELIO.Enterprise.Core.Configuration;
 using DORRELIO.Enterprise.Core.Configuration.Presentation.WindowsForms;
 using System.IO;

@@ -8,7 +8,6 @@ namespace DORRELIO.FindLocation
 
     using DORRELIO.GPS.Core.Interfaces;
     using Enterprise.Core.CommonTools;
-    using Enterprise.Core.CommonTools.Conversions;
 
     /// <summary>
     /// Settings dialog that edits a private copy of the settings it is given. After it closes, the

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using DORRELIO.Enterprise.Core.CommonTools;
+using Xunit;
+
+namespace DORRELIO.FindLocation.Tests
+{
+    /// <summary>The settings file, the location file and the Setup dialog (issue 2's jobs).</summary>
+    public class ApplicationTests
+    {
+        private static readonly string SettingsFile = Path.Combine(IO.GetExecutingDirectory(), "DORRELIO.FindLocation.Settings.xml");
+
+        [Fact]
+        public void SettingsAreSavedAndLoadedBack()
+        {
+            ApplicationSettings settings = new ApplicationSettings
+            {
+                GPSInterface = Guid.NewGuid().ToString(), TM5MapFileLocation = "/maps/a.tma", TMProgramLocation = "/bin/tgis.exe",
+                XMLLocation = "/out", TGISIP = "127.0.0.1", WriteXML = true, TGISPort = 47411,
+            };
+            ApplicationSettings.Save(settings);
+            ApplicationSettings loaded = ApplicationSettings.Load();
+
+            Assert.Equal(settings.GPSInterface, loaded.GPSInterface);
+            Assert.Equal("/maps/a.tma", loaded.TM5MapFileLocation);
+            Assert.Equal("/bin/tgis.exe", loaded.TMProgramLocation);
+            Assert.Equal("/out", loaded.XMLLocation);
+            Assert.Equal("127.0.0.1", loaded.TGISIP);
+            Assert.True(loaded.WriteXML);
+            Assert.Equal(47411, loaded.TGISPort);
+        }
+
+        [Fact]
+        public void MissingOrUnreadableSettingsThrowAndTheMainWindowCreatesTheDefaults()
+        {
+            File.Delete(SettingsFile);
+            Assert.Throws<SettingsAccessException>(() => ApplicationSettings.Load());
+            File.WriteAllText(SettingsFile, "not xml");
+            Assert.Throws<SettingsAccessException>(() => ApplicationSettings.Load());
+
+            using (new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
+            {
+            }
+            ApplicationSettings defaults = ApplicationSettings.Load();
+            Assert.True(defaults.WriteXML);
+            Assert.Equal(IO.GetExecutingDirectory(), defaults.XMLLocation);
+            Assert.Equal("NotSet", defaults.TM5MapFileLocation);
+        }
+
+        [Fact]
+        public void LocationFileIsWrittenDeletedAndAFailedWriteIsWrapped()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string file = Path.Combine(folder, "DORRELIO.LocationFound.xml");
+            LocationInformation.Save(new LocationInformation { Latitude = 45.5, Longitude = -122.25 }, folder);
+
+            XElement saved = XElement.Load(file);
+            Assert.Equal("45.5", saved.Element("Latitude").Value);
+            Assert.Equal("-122.25", saved.Element("Longitude").Value);
+
+            LocationInformation.Delete(folder);
+            Assert.False(File.Exists(file));
+
+            // A file where the folder should be makes the write fail.
+            File.WriteAllText(Path.Combine(folder, "blocked"), string.Empty);
+            Assert.Throws<WritingLocationResultsException>(() => LocationInformation.Save(new LocationInformation(), Path.Combine(folder, "blocked")));
+        }
+
+        [Fact]
+        public void SetupSaveStoresTheTypedValuesAndCancelChangesNothing()
+        {
+            ApplicationSettings.Save(new ApplicationSettings { TGISIP = "old", TGISPort = 1, XMLLocation = IO.GetExecutingDirectory() });
+            using (wfFindLocation main = new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
+            {
+                main.Show();
+                OnDialog<wfConfigureApplication>(main, "btnSetup", dialog =>
+                {
+                    Assert.Equal("old", dialog.Controls["txtTGISIP"].Text);
+                    dialog.Controls["txtProgramFileLocation"].Text = "/opt/tgis/TGIS.exe";
+                    dialog.Controls["txtTMMapFileLocation"].Text = "/maps/town.tma";
+                    dialog.Controls["txtXMLFileLocation"].Text = "/tmp/out";
+                    dialog.Controls["txtTGISIP"].Text = "127.0.0.1";
+                    dialog.Controls["txtTGISPort"].Text = "not a port";
+                    Assert.Throws<FormatException>(() => ((Button)dialog.Controls["btnSave"]).PerformClick());
+                    Assert.True(dialog.Visible);
+                    dialog.Controls["txtTGISPort"].Text = "47411";
+                    ((Button)dialog.Controls["btnSave"]).PerformClick();
+                });
+                ApplicationSettings saved = ApplicationSettings.Load();
+                Assert.Equal("/opt/tgis/TGIS.exe", saved.TMProgramLocation);
+                Assert.Equal("/maps/town.tma", saved.TM5MapFileLocation);
+                Assert.Equal("/tmp/out", saved.XMLLocation);
+                Assert.Equal("127.0.0.1", saved.TGISIP);
+                Assert.Equal(47411, saved.TGISPort);
+
+                OnDialog<wfConfigureApplication>(main, "btnSetup", dialog =>
+                {
+                    dialog.Controls["txtTGISIP"].Text = "10.1.1.1";
+                    ((Button)dialog.Controls["btnCancel"]).PerformClick();
+                });
+                Assert.Equal("127.0.0.1", ApplicationSettings.Load().TGISIP);
+                main.Close();
+            }
+        }
+
+        /// <summary>Clicks the main window's Tools item and, once its modal dialog is open, runs act on it.</summary>
+        internal static void OnDialog<T>(wfFindLocation main, string toolsItem, Action<T> act) where T : Form
+        {
+            Exception failure = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dialog == null)
+                {
+                    return;
+                }
+                timer.Stop();
+                try
+                {
+                    act(dialog);
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                    dialog.Close();
+                }
+            };
+            timer.Start();
+            ToolStripSplitButton tools = (ToolStripSplitButton)((ToolStrip)main.Controls["mnuMainMenu"]).Items["mnuTools"];
+            tools.DropDownItems[toolsItem].PerformClick();
+            timer.Dispose();
+            if (failure != null)
+            {
+                throw failure;
+            }
+        }
+    }
+}
