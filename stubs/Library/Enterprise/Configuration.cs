@@ -1,5 +1,6 @@
 // Stand-in for the configuration part of the maker's DORRELIO.Enterprise.Core library (not to be had).
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -55,32 +56,28 @@ namespace DORRELIO.Enterprise.Core.Configuration.Presentation.WindowsForms
     /// <summary>Lists the parameters as names with editable values; OK applies them, Cancel does not.</summary>
     public class ConfigurationDialog : Form
     {
-        private readonly TableLayoutPanel _rows = new TableLayoutPanel();
+        private readonly List<TextBox> _values = new List<TextBox>();
+        private readonly Button _ok = new Button { Text = "OK", Name = "btnOK" };
+        private readonly Button _cancel = new Button { Text = "Cancel", Name = "btnCancel" };
+        private DataProviderParameterTypeCollection _parameters;
 
         public ConfigurationDialog()
         {
             Text = "Configure Interface";
             FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(420, 110);
-            _rows.Dock = DockStyle.Top;
-            _rows.AutoSize = true;
-            _rows.ColumnCount = 2;
-            Button ok = new Button { Text = "OK", Name = "btnOK", Location = new Point(250, 75) };
-            Button cancel = new Button { Text = "Cancel", Name = "btnCancel", Location = new Point(335, 75) };
-            ok.Click += delegate
+            _ok.Click += delegate
             {
-                for (int row = 0; row < Parameters.Count; row++)
+                for (int row = 0; row < _parameters.Count; row++)
                 {
-                    Parameters[row].Value = _rows.GetControlFromPosition(1, row).Text;
+                    _parameters[row].Value = _values[row].Text;
                 }
                 ApplyChanges = true;
                 Close();
             };
-            cancel.Click += delegate { Close(); };
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.AddRange(new Control[] { _rows, ok, cancel });
+            _cancel.Click += delegate { Close(); };
+            AcceptButton = _ok;
+            CancelButton = _cancel;
+            Controls.AddRange(new Control[] { _ok, _cancel });
         }
 
         /// <summary>True only after OK was clicked.</summary>
@@ -89,19 +86,21 @@ namespace DORRELIO.Enterprise.Core.Configuration.Presentation.WindowsForms
         /// <summary>The parameters shown, a DataProviderParameterTypeCollection; edited in place by OK.</summary>
         public object AvailableParameters
         {
-            get { return Parameters; }
+            get { return _parameters; }
             set
             {
-                Parameters = (DataProviderParameterTypeCollection)value;
-                _rows.Controls.Clear();
-                foreach (DataProviderParameterType parameter in Parameters)
+                _parameters = (DataProviderParameterTypeCollection)value;
+                foreach (DataProviderParameterType parameter in _parameters)
                 {
-                    _rows.Controls.Add(new Label { Text = parameter.Name, AutoSize = true });
-                    _rows.Controls.Add(new TextBox { Text = parameter.Value, Width = 300 });
+                    int top = 10 + 30 * _values.Count;
+                    Controls.Add(new Label { Text = parameter.Name, Location = new Point(10, top + 3), AutoSize = true });
+                    _values.Add(new TextBox { Text = parameter.Value, Location = new Point(100, top), Width = 310 });
+                    Controls.Add(_values[_values.Count - 1]);
                 }
+                _ok.Location = new Point(250, 15 + 30 * _values.Count);
+                _cancel.Location = new Point(335, 15 + 30 * _values.Count);
+                ClientSize = new Size(420, 50 + 30 * _values.Count);
             }
         }
-
-        private DataProviderParameterTypeCollection Parameters { get; set; }
     }
 }
