@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Windows.Forms;
 
 namespace DORRELIO.ThinkGIS.TM4.Interop
 {
@@ -30,6 +31,12 @@ namespace DORRELIO.ThinkGIS.TM4.Interop
             /// <summary>Asks TGIS to have the user pick a point; waits for the answer "status,x,y".</summary>
             public void PickMapPoint(int mode, bool showPrompt, string prompt)
             {
+                // Under X11 the control whose click called this keeps the pointer grabbed while
+                // it waits, so no click could reach TGIS; Windows lets it go once the button is up.
+                foreach (Form form in Application.OpenForms)
+                {
+                    ReleaseCapture(form);
+                }
                 string[] answer = Ask("PickMapPoint " + mode + "," + showPrompt + "," + prompt, 0);
                 FunctionStatus = answer == null ? 1 : int.Parse(answer[0], CultureInfo.InvariantCulture);
                 if (FunctionStatus == 0)
@@ -48,6 +55,15 @@ namespace DORRELIO.ThinkGIS.TM4.Interop
                 {
                     XLongitude = double.Parse(answer[0], CultureInfo.InvariantCulture);
                     YLatitude = double.Parse(answer[1], CultureInfo.InvariantCulture);
+                }
+            }
+
+            private static void ReleaseCapture(Control control)
+            {
+                control.Capture = false;
+                foreach (Control child in control.Controls)
+                {
+                    ReleaseCapture(child);
                 }
             }
 
