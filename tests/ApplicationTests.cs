@@ -76,7 +76,7 @@ namespace DORRELIO.FindLocation.Tests
             using (wfFindLocation main = new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
             {
                 main.Show();
-                OnDialog<wfConfigureApplication>(main, "btnSetup", dialog =>
+                OnDialog<wfConfigureApplication>(() => ClickTools(main, "btnSetup"), dialog =>
                 {
                     Assert.Equal("old", dialog.Controls["txtTGISIP"].Text);
                     dialog.Controls["txtProgramFileLocation"].Text = "/opt/tgis/TGIS.exe";
@@ -96,7 +96,7 @@ namespace DORRELIO.FindLocation.Tests
                 Assert.Equal("127.0.0.1", saved.TGISIP);
                 Assert.Equal(47411, saved.TGISPort);
 
-                OnDialog<wfConfigureApplication>(main, "btnSetup", dialog =>
+                OnDialog<wfConfigureApplication>(() => ClickTools(main, "btnSetup"), dialog =>
                 {
                     dialog.Controls["txtTGISIP"].Text = "10.1.1.1";
                     ((Button)dialog.Controls["btnCancel"]).PerformClick();
@@ -106,8 +106,14 @@ namespace DORRELIO.FindLocation.Tests
             }
         }
 
-        /// <summary>Clicks the main window's Tools item and, once its modal dialog is open, runs act on it.</summary>
-        internal static void OnDialog<T>(wfFindLocation main, string toolsItem, Action<T> act) where T : Form
+        private static void ClickTools(wfFindLocation main, string toolsItem)
+        {
+            ToolStripSplitButton tools = (ToolStripSplitButton)((ToolStrip)main.Controls["mnuMainMenu"]).Items["mnuTools"];
+            tools.DropDownItems[toolsItem].PerformClick();
+        }
+
+        /// <summary>Runs open and, once the modal dialog it shows is open, runs act on that dialog.</summary>
+        internal static void OnDialog<T>(Action open, Action<T> act) where T : Form
         {
             Exception failure = null;
             Timer timer = new Timer { Interval = 100 };
@@ -130,8 +136,7 @@ namespace DORRELIO.FindLocation.Tests
                 }
             };
             timer.Start();
-            ToolStripSplitButton tools = (ToolStripSplitButton)((ToolStrip)main.Controls["mnuMainMenu"]).Items["mnuTools"];
-            tools.DropDownItems[toolsItem].PerformClick();
+            open();
             timer.Dispose();
             if (failure != null)
             {

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using DORRELIO.Enterprise.Core.CommonTools;
+using DORRELIO.Enterprise.Core.Configuration;
+using DORRELIO.Enterprise.Core.Configuration.Presentation.WindowsForms;
 using DORRELIO.GPS.Core.Receivers;
 using Xunit;
 
@@ -29,6 +33,38 @@ namespace DORRELIO.FindLocation.Tests
             XElement saved = XElement.Load(Path.Combine(folder, "DORRELIO.LocationFound.xml"));
             Assert.Equal(45.5, (double)saved.Element("Latitude"));
             Assert.Equal(-122.25, (double)saved.Element("Longitude"));
+        }
+
+        [Fact]
+        public void ConfigureObjectTakesTheDialogsValuesOnlyOnOK()
+        {
+            NmeaGpsUnit unit = new NmeaGpsUnit();
+            object before = unit.GetCurrentConfiguration();
+            try
+            {
+                ApplicationTests.OnDialog<ConfigurationDialog>(() => Program.ConfigureObject(unit), dialog =>
+                {
+                    dialog.Controls.OfType<TextBox>().Single().Text = "/dev/null";
+                    ((Button)dialog.Controls["btnCancel"]).PerformClick();
+                });
+                Assert.Equal(Port(before), Port(unit.GetCurrentConfiguration()));
+
+                ApplicationTests.OnDialog<ConfigurationDialog>(() => Program.ConfigureObject(unit), dialog =>
+                {
+                    dialog.Controls.OfType<TextBox>().Single().Text = "/dev/null";
+                    ((Button)dialog.Controls["btnOK"]).PerformClick();
+                });
+                Assert.Equal("/dev/null", Port(unit.GetCurrentConfiguration()));
+            }
+            finally
+            {
+                unit.SetCurrentConfiguration(before);
+            }
+        }
+
+        private static string Port(object configuration)
+        {
+            return ((DataProviderParameterTypeCollection)configuration)[0].Value;
         }
 
         [Fact]
