@@ -52,7 +52,7 @@ namespace DORRELIO.ThinkMap.TM5
     /// <summary>A local equirectangular projection around the map's origin.</summary>
     public class TMProjection
     {
-        private const double EarthRadius = 6371000;
+        private const double MetresPerDegreeLat = 6371000 * Math.PI / 180;
         private readonly LLPoint _origin;
 
         internal TMProjection(LLPoint origin)
@@ -62,17 +62,17 @@ namespace DORRELIO.ThinkMap.TM5
 
         private double MetresPerDegreeLon
         {
-            get { return EarthRadius * Math.PI / 180 * Math.Cos(_origin.lat * Math.PI / 180); }
+            get { return MetresPerDegreeLat * Math.Cos(_origin.lat * Math.PI / 180); }
         }
 
         public LLPoint MapToLatLon(MPoint point)
         {
-            return new LLPoint(_origin.lat + point.Y / (EarthRadius * Math.PI / 180), _origin.lon + point.X / MetresPerDegreeLon);
+            return new LLPoint(_origin.lat + point.Y / MetresPerDegreeLat, _origin.lon + point.X / MetresPerDegreeLon);
         }
 
         public MPoint LatLonToMap(LLPoint point)
         {
-            return new MPoint((point.lon - _origin.lon) * MetresPerDegreeLon, (point.lat - _origin.lat) * (EarthRadius * Math.PI / 180));
+            return new MPoint((point.lon - _origin.lon) * MetresPerDegreeLon, (point.lat - _origin.lat) * MetresPerDegreeLat);
         }
     }
 
@@ -212,17 +212,20 @@ namespace DORRELIO.ThinkMap.TM5
             {
                 return new MPoint();
             }
-            if (house != null && !Same(best.House, house))
+            if (house != null)
             {
-                LastFindFlags |= LocationApproximated;
-            }
-            if (house != null && string.IsNullOrEmpty(direction) && best.Direction != string.Empty)
-            {
-                LastFindFlags |= DirectionAssumed;
-            }
-            if (house != null && string.IsNullOrEmpty(suffix) && best.Suffix != string.Empty)
-            {
-                LastFindFlags |= StreetSuffixAssumed;
+                if (!Same(best.House, house))
+                {
+                    LastFindFlags |= LocationApproximated;
+                }
+                if (string.IsNullOrEmpty(direction) && best.Direction != string.Empty)
+                {
+                    LastFindFlags |= DirectionAssumed;
+                }
+                if (string.IsNullOrEmpty(suffix) && best.Suffix != string.Empty)
+                {
+                    LastFindFlags |= StreetSuffixAssumed;
+                }
             }
             LastFind = best.Text(house != null);
             return best.Location;
