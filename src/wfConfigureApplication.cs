@@ -356,6 +356,10 @@ namespace DORRELIO.FindLocation
 
         private void btnSave_Click(object sender, System.EventArgs e)
         {
+            // The port is read first: non-numeric or empty text throws FormatException, and text
+            // outside the Int32 range throws OverflowException, before any field of the working
+            // copy is written, so ModifiedSettings keeps the input values.
+            int tgisPort = Convert.ToInt32(txtTGISPort.Text);
             // With no selection, the earlier GPSInterface value is kept, not cleared.
             if (cmbAvailableGPSInterfaces.SelectedItem != null)
             {
@@ -365,10 +369,7 @@ namespace DORRELIO.FindLocation
             _modifiedSettings.XMLLocation = txtXMLFileLocation.Text;
             _modifiedSettings.TMProgramLocation = txtProgramFileLocation.Text;
             _modifiedSettings.TGISIP = txtTGISIP.Text;
-            // Non-numeric or empty text throws FormatException, and text outside the Int32 range
-            // throws OverflowException. Either way the form stays open, and the fields above are
-            // already written to the working copy.
-            _modifiedSettings.TGISPort = Convert.ToInt32(txtTGISPort.Text);
+            _modifiedSettings.TGISPort = tgisPort;
             this.Close();
         }
 
@@ -393,6 +394,7 @@ namespace DORRELIO.FindLocation
                 txtProgramFileLocation.Text = dlgFindFile.FileName;
             }
             dlgFindFile.Reset();
+            dlgFindFile.Dispose();
         }
 
         private void btnLocateMapFile_Click(object sender, EventArgs e)
@@ -407,6 +409,7 @@ namespace DORRELIO.FindLocation
                 txtTMMapFileLocation.Text = dlgFindFile.FileName;
             }
             dlgFindFile.Reset();
+            dlgFindFile.Dispose();
         }
 
         private void btnLocateXMLFileFolder_Click(object sender, EventArgs e)
@@ -420,6 +423,7 @@ namespace DORRELIO.FindLocation
                 txtXMLFileLocation.Text = dlgLocateFolder.SelectedPath;
             }
             dlgLocateFolder.Reset();
+            dlgLocateFolder.Dispose();
         }
 
         private void UpdateDisplay()

@@ -98,7 +98,10 @@ namespace DORRELIO.FindLocation.Tests
 
                 OnDialog<wfConfigureApplication>(() => ClickTools(main, "btnSetup"), dialog =>
                 {
+                    // A Save that fails on the port writes nothing, so Cancel still gives back the input.
                     dialog.Controls["txtTGISIP"].Text = "10.1.1.1";
+                    dialog.Controls["txtTGISPort"].Text = string.Empty;
+                    Assert.Throws<FormatException>(() => ((Button)dialog.Controls["btnSave"]).PerformClick());
                     ((Button)dialog.Controls["btnCancel"]).PerformClick();
                 });
                 Assert.Equal("127.0.0.1", ApplicationSettings.Load().TGISIP);
