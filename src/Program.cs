@@ -241,15 +241,22 @@ namespace DORRELIO.FindLocation
                 }
                 else
                 {
-                    // UpdateApplication queries the server again itself and shows its own message
-                    // if nothing is found.
-                    if (CheckForUpdates())
+                    try
                     {
-                        UpdateApplication();
+                        // UpdateApplication queries the server again itself and shows its own
+                        // message if nothing is found.
+                        if (CheckForUpdates())
+                        {
+                            UpdateApplication();
+                        }
+                        else
+                        {
+                            MessageBox.Show("No updates available at this time.", "Application Current");
+                        }
                     }
-                    else
+                    catch (Exception exception)
                     {
-                        MessageBox.Show("No updates available at this time.", "Application Current");
+                        Program.DisplayExceptionMessage(exception, "Check For Updates");
                     }
                 }
             }
@@ -414,7 +421,7 @@ namespace DORRELIO.FindLocation
             Update.UpdateQueryResults query = new Update.UpdateQueryResults();
 
             // Application desired  
-            sync.ApplicationToRun = "ParcelImportUtility.exe";
+            sync.ApplicationToRun = "FindLocation.exe";
 
             // Name of sync update patch application
             sync.SyncUpdateName = "SyncUpdate.exe";
@@ -429,7 +436,7 @@ namespace DORRELIO.FindLocation
             // URL For sync patch server
             sync.SyncURL = SYNC_SERVER_URL;
 
-            // This queries with ApplicationToRun set to "ParcelImportUtility.exe".
+            // This queries for the same application that UpdateApplication updates.
             query = sync.QueryForUpdates();
 
             if (query.UpdateSize > 0)

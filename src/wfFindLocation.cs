@@ -468,13 +468,20 @@ namespace DORRELIO.FindLocation
 
         private void btnUpdateApplication_Click(object sender, EventArgs e)
         {
-            if( Program.CheckForUpdates())
+            try
             {
-                Program.UpdateApplication();
+                if( Program.CheckForUpdates())
+                {
+                    Program.UpdateApplication();
+                }
+                else
+                {
+                    MessageBox.Show("No updates available at this time.", "Application Current");
+                }
             }
-            else
+            catch (Exception exception)
             {
-                MessageBox.Show("No updates available at this time.", "Application Current");
+                Program.DisplayExceptionMessage(exception, "Check For Updates");
             }
         }
         /// <summary>

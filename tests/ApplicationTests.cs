@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using DORRELIO.Enterprise.Core.CommonTools;
@@ -109,25 +111,45 @@ namespace DORRELIO.FindLocation.Tests
             }
         }
 
-        private static void ClickTools(wfFindLocation main, string toolsItem)
+        internal static void ClickTools(wfFindLocation main, string toolsItem)
         {
             ToolStripSplitButton tools = (ToolStripSplitButton)((ToolStrip)main.Controls["mnuMainMenu"]).Items["mnuTools"];
             tools.DropDownItems[toolsItem].PerformClick();
         }
 
-        /// <summary>Runs open and, once the modal dialog it shows is open, runs act on that dialog.</summary>
+        /// <summary>Starts the program as its command line does, with these arguments.</summary>
+        internal static void RunMain(params string[] arguments)
+        {
+            try
+            {
+                typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { arguments });
+            }
+            finally
+            {
+                // The program's mutex is let go, as the end of its process would.
+                using (System.Threading.Mutex mutex = System.Threading.Mutex.OpenExisting("FindLocation"))
+                {
+                    mutex.ReleaseMutex();
+                }
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        /// <summary>Runs open and runs act on each dialog of type T that opens while it runs.</summary>
         internal static void OnDialog<T>(Action open, Action<T> act) where T : Form
         {
             Exception failure = null;
+            List<Form> seen = Application.OpenForms.Cast<Form>().ToList();
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => !seen.Contains(form));
                 if (dialog == null)
                 {
                     return;
                 }
-                timer.Stop();
+                seen.Add(dialog);
                 try
                 {
                     act(dialog);

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Windows.Forms;
 using DORRELIO.Enterprise.Core.CommonTools;
 using Xunit;
 
@@ -17,10 +19,7 @@ namespace DORRELIO.FindLocation.Tests
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(IO.GetExecutingDirectory(), "FindLocation.exe"), Path.Combine(folder, "FindLocation.exe"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             SyncServer.SyncServer server = new SyncServer.SyncServer(folder, "http://127.0.0.1:" + port + "/syncservice/");
             server.Start();
             try
@@ -37,6 +36,44 @@ namespace DORRELIO.FindLocation.Tests
             {
                 server.Stop();
             }
+        }
+
+        [Fact]
+        public void AnUnreachableServerIsShownAsAnErrorByPerformUpdateAndTheUpdateMenu()
+        {
+            string syncUrl = "http://127.0.0.1:" + FreePort() + "/syncservice/syncservice.asmx";
+            List<string> captions = new List<string>();
+            ApplicationTests.OnDialog<Form>(() => ApplicationTests.RunMain("/performUpdate", "/syncURL|" + syncUrl), box =>
+            {
+                captions.Add(box.Text);
+                box.Close();
+            });
+            Assert.Equal("Exception Encountered!", captions[0]);
+            Assert.DoesNotContain("Application Current", captions);
+
+            captions.Clear();
+            using (wfFindLocation main = new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
+            {
+                main.Show();
+                ApplicationTests.OnDialog<Form>(() => ApplicationTests.ClickTools(main, "btnUpdateApplication"), box =>
+                {
+                    captions.Add(box.Text);
+                    box.Close();
+                });
+                main.Close();
+            }
+            Assert.Equal("Exception Encountered!", captions[0]);
+            Assert.DoesNotContain("Application Current", captions);
+        }
+
+        /// <summary>A loopback port on which nothing listens.</summary>
+        private static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
     }
 }
