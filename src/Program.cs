@@ -16,6 +16,7 @@ using CommonTools = DORRELIO.Enterprise.Core.CommonTools;
 using DORRELIO.Enterprise.Core.Configuration;
 using DORRELIO.Enterprise.Core.Configuration.Presentation.WindowsForms;
 using System.IO;
+using System.Globalization;
 
 
 namespace DORRELIO.FindLocation
@@ -187,8 +188,11 @@ namespace DORRELIO.FindLocation
                         case ("/startingxy"):
                             if ((commandParameters != null) && (commandParameters.Length == 2))
                             {
-                                startingX = Convert.ToDouble(commandParameters[0]);
-                                startingY = Convert.ToDouble(commandParameters[1]);
+                                // The values are read with a point for decimals whatever the
+                                // machine's locale; a value that is not a number gives 0, which
+                                // counts as no starting position.
+                                double.TryParse(commandParameters[0], NumberStyles.Float, CultureInfo.InvariantCulture, out startingX);
+                                double.TryParse(commandParameters[1], NumberStyles.Float, CultureInfo.InvariantCulture, out startingY);
                             }
                             break;
                         case ("/usetgis"):

@@ -6,6 +6,7 @@ namespace DORRELIO.FindLocation
     using System.Data;
     using System.Diagnostics;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.Net.Sockets;
     using System.Text;
@@ -791,15 +792,17 @@ namespace DORRELIO.FindLocation
                 UdpClient udpClient = new UdpClient(this._settings.TGISIP, this._settings.TGISPort);
 
                 TM4Class.dllFunctions dllFuncs = new TM4Class.dllFunctions();
-                if (this._centerOnXY)
+                // Without a starting location there is nothing to centre on.
+                if (this._centerOnXY && this._startingLocation != null)
                 {
-                    // The command puts longitude before latitude, e.g. latitude 45.5 and longitude
-                    // -122.6 send "FindXY -122.6,45.5,".
-                    string findCommand = "FindXY " + this._startingLocation.Longitude.ToString() + "," + this._startingLocation.Latitude.ToString() + ",";
+                    // The command puts longitude before latitude, with a point for decimals, e.g.
+                    // latitude 45.5 and longitude -122.6 send "FindXY -122.6,45.5,".
+                    string findCommand = "FindXY " + this._startingLocation.Longitude.ToString(CultureInfo.InvariantCulture) + "," + this._startingLocation.Latitude.ToString(CultureInfo.InvariantCulture) + ",";
                     byte[] commandBytes = Encoding.ASCII.GetBytes(findCommand);
                     udpClient.Send(commandBytes, commandBytes.Length);
                 }
                 Thread.Sleep(_promptDelayTime);
+                udpClient.Close();
 
                 dllFuncs.PickMapPoint(0, true, "Pick the point of the incident on the map.");
                 // Coordinates are read only when the pick reports status 0; otherwise
@@ -818,7 +821,7 @@ namespace DORRELIO.FindLocation
             {
                 //uses the TM5 Interface
                 wfMapViewer mapviewer = new wfMapViewer(this._settings.TM5MapFileLocation);
-                if( this._centerOnXY )
+                if( this._centerOnXY && this._startingLocation != null )
                 {
                     mapviewer.CenterOnXY(this._startingLocation);
                 }

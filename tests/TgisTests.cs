@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -30,11 +31,23 @@ namespace DORRELIO.FindLocation.Tests
             });
             string file = Path.Combine(folder, "DORRELIO.LocationFound.xml");
 
-            List<string> commands = Pick("1,0,0");
-            Assert.Equal("FindXY -86.5264,39.1662,", commands[0]);
+            // A starting location that is not a number counts as none, so there is nothing to centre on.
+            List<string> commands = Pick("1,0,0", "/useTGIS", "/centerOnXY", "/startingXY|east,north");
+            Assert.StartsWith("PickMapPoint", commands[0]);
             Assert.False(File.Exists(file));
 
-            commands = Pick("0,300,-100");
+            // On a machine whose locale uses a comma for decimals.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                commands = Pick("0,300,-100", "/useTGIS", "/centerOnXY", "/startingXY|-86.5264,39.1662");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal("FindXY -86.5264,39.1662,", commands[0]);
             Assert.Equal("ConvertCoordinates 300,-100", commands[2]);
             XElement saved = XElement.Load(file);
             Assert.Equal(39.164, (double)saved.Element("Latitude"));
@@ -42,7 +55,7 @@ namespace DORRELIO.FindLocation.Tests
         }
 
         /// <summary>Runs the hidden pick, answering the pick request with pickAnswer; returns the commands TGIS got.</summary>
-        private static List<string> Pick(string pickAnswer)
+        private static List<string> Pick(string pickAnswer, params string[] arguments)
         {
             List<string> commands = new List<string>();
             using (UdpClient tgis = new UdpClient(new IPEndPoint(IPAddress.Loopback, TM4Class.Port)))
@@ -71,10 +84,7 @@ namespace DORRELIO.FindLocation.Tests
                     }
                 });
                 answering.Start();
-                using (wfFindLocation form = new wfFindLocation(false, false, true, true, -86.5264, 39.1662, false, string.Empty))
-                {
-                    form.Show();
-                }
+                ApplicationTests.RunMain(arguments);
             }
             return commands;
         }
