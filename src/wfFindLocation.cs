@@ -764,10 +764,14 @@ namespace DORRELIO.FindLocation
                 this._gps = null;
             }
 
-            // Both paths are settled before launching; a cancelled prompt leaves the old setting
-            // in use.
+            // Both paths are settled before launching; a cancelled prompt leaves the old setting,
+            // which names no file, so nothing is launched without the map or, for TGIS, the program.
             SetProgramFileLocation();
             SetMapFileLocation();
+            if( !File.Exists(this._settings.TM5MapFileLocation) || (this._useTGIS && !File.Exists(this._settings.TMProgramLocation)) )
+            {
+                return;
+            }
 
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
 

@@ -66,11 +66,14 @@ namespace DORRELIO.FindLocation
 
             if (dlgLocateMap.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
             {
-                // This only records the path in MapLocationUsed. The displayed map is not reloaded
-                // here.
+                // The chosen map is loaded and shown whole, then its path is recorded in
+                // MapLocationUsed, so a later pick comes from the map that is reported.
+                vTM5.Map.Load(dlgLocateMap.FileName);
+                vTM5.ZoomMax();
                 _mapLocation = dlgLocateMap.FileName;
             }
             dlgLocateMap.Reset();
+            dlgLocateMap.Dispose();
         }
 
         private void btnChoosePoint_Click(object sender, System.EventArgs e)
@@ -107,16 +110,16 @@ namespace DORRELIO.FindLocation
                 }
             }
 
-            // When the pick fails or is empty, LocationFound still gets a value, taken from a
-            // default LLPoint.
+            // When the pick fails or is empty, LocationFound stays null, so the caller can tell
+            // that no location was chosen.
             LLPoint llPt = new LLPoint();
             if (!mpt.IsEmpty())
             {
                 TMProjection theProjection = vTM5.Map.Projection;
                 llPt = theProjection.MapToLatLon(mpt);
+                _locationFound = new LocationFix(llPt.lat, llPt.lon, 0);
             }
 
-            _locationFound = new LocationFix(llPt.lat, llPt.lon, 0);
             // Close has to run on the UI thread that owns the form.
             if (this.vTM5.InvokeRequired)
             {
