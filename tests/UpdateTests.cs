@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -42,28 +43,26 @@ namespace DORRELIO.FindLocation.Tests
         public void AnUnreachableServerIsShownAsAnErrorByPerformUpdateAndTheUpdateMenu()
         {
             string syncUrl = "http://127.0.0.1:" + FreePort() + "/syncservice/syncservice.asmx";
+            Assert.Equal("Exception Encountered!", Captions(() => ApplicationTests.RunMain("/performUpdate", "/syncURL|" + syncUrl)));
+
+            using (wfFindLocation main = new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
+            {
+                main.Show();
+                Assert.Equal("Exception Encountered!", Captions(() => ApplicationTests.ClickTools(main, "btnUpdateApplication")));
+                main.Close();
+            }
+        }
+
+        /// <summary>Runs open, closing each message box it shows; returns their distinct captions.</summary>
+        private static string Captions(Action open)
+        {
             List<string> captions = new List<string>();
-            ApplicationTests.OnDialog<Form>(() => ApplicationTests.RunMain("/performUpdate", "/syncURL|" + syncUrl), box =>
+            ApplicationTests.OnDialog<Form>(open, box =>
             {
                 captions.Add(box.Text);
                 box.Close();
             });
-            Assert.Equal("Exception Encountered!", captions[0]);
-            Assert.DoesNotContain("Application Current", captions);
-
-            captions.Clear();
-            using (wfFindLocation main = new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
-            {
-                main.Show();
-                ApplicationTests.OnDialog<Form>(() => ApplicationTests.ClickTools(main, "btnUpdateApplication"), box =>
-                {
-                    captions.Add(box.Text);
-                    box.Close();
-                });
-                main.Close();
-            }
-            Assert.Equal("Exception Encountered!", captions[0]);
-            Assert.DoesNotContain("Application Current", captions);
+            return string.Join(", ", captions.Distinct());
         }
 
         /// <summary>A loopback port on which nothing listens.</summary>
