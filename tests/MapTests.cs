@@ -19,6 +19,12 @@ namespace DORRELIO.FindLocation.Tests
             string map = Path.Combine(_folder, "town.tma");
             File.WriteAllText(map, "ORIGIN 39.1653,-86.5264\n10,N,MAIN,ST,BLOOMINGTON,0,0\n20,N,MAIN,ST,BLOOMINGTON,0,100\n" +
                 "30,N,MAIN,ST,BLOOMINGTON,0,200\n5,,KIRKWOOD,AVE,BLOOMINGTON,-150,50\n101,E,3RD,ST,ELLETTSVILLE,300,-100\n");
+            SaveSettings(map);
+        }
+
+        /// <summary>Settings that use this map and write into the test's folder.</summary>
+        private void SaveSettings(string map)
+        {
             ApplicationSettings.Save(new ApplicationSettings { TM5MapFileLocation = map, TMProgramLocation = "/bin/true", XMLLocation = _folder });
         }
 
@@ -63,7 +69,7 @@ namespace DORRELIO.FindLocation.Tests
             File.WriteAllText(munich, "ORIGIN 48.1351,11.582\n1,,MARIENPLATZ,,MUENCHEN,0,0\n2,,MARIENPLATZ,,MUENCHEN,50,20\n");
 
             // A cancelled map prompt leaves no map, so Choose by Map picks nothing.
-            ApplicationSettings.Save(new ApplicationSettings { TM5MapFileLocation = "NotSet", TMProgramLocation = "/bin/true", XMLLocation = _folder });
+            SaveSettings("NotSet");
             using (wfFindLocation main = new wfFindLocation(false, true, false, false, 0, 0, false, string.Empty))
             {
                 main.Show();
@@ -71,7 +77,7 @@ namespace DORRELIO.FindLocation.Tests
                 Assert.Null(main.LocationFound);
                 main.Close();
             }
-            ApplicationSettings.Save(new ApplicationSettings { TM5MapFileLocation = Path.Combine(_folder, "town.tma"), TMProgramLocation = "/bin/true", XMLLocation = _folder });
+            SaveSettings(Path.Combine(_folder, "town.tma"));
 
             // Centring is asked for with no starting location, so there is nothing to centre on.
             ApplicationTests.OnDialog<wfMapViewer>(() => ApplicationTests.RunMain("/centerOnXY"), viewer => Pick(viewer, MouseButtons.Right));
