@@ -90,8 +90,8 @@ namespace DORRELIO.FindLocation
             Application.SetCompatibleTextRenderingDefault(false);
 
             bool createdNew;
-            bool displayOnly = false;
-            bool centerOnXYProperty = false;
+            bool useGPSOnly = false;
+            bool centerOnXY = false;
             bool useTGIS = false;
             bool verifyAddress = false;
             double startingX = 0;
@@ -183,7 +183,7 @@ namespace DORRELIO.FindLocation
                             useDisplay = true;
                             break;
                         case ("/centeronxy"):
-                            centerOnXYProperty = true;
+                            centerOnXY = true;
                             break;
                         case ("/startingxy"):
                             if ((commandParameters != null) && (commandParameters.Length == 2))
@@ -208,7 +208,7 @@ namespace DORRELIO.FindLocation
                             }
                             break;
                         case ("/getgpspointonly"):
-                            displayOnly = true;
+                            useGPSOnly = true;
                             // This clears useDisplay, but a later /useDisplay on the same command
                             // line sets it back to true, so argument order matters here.
                             useDisplay = false;
@@ -241,7 +241,7 @@ namespace DORRELIO.FindLocation
                 // mode.
                 if (!performUpdate)
                 {
-                    Application.Run(new wfFindLocation(displayOnly, useDisplay, centerOnXYProperty, useTGIS, startingX, startingY, verifyAddress, verifyAddressFileName));
+                    Application.Run(new wfFindLocation(useGPSOnly, useDisplay, centerOnXY, useTGIS, startingX, startingY, verifyAddress, verifyAddressFileName));
                 }
                 else
                 {
