@@ -44,12 +44,12 @@ namespace DORRELIO.FindLocation
                 pathToFile += @"\";
             }
 
-            FileInfo appSettingsFile = new FileInfo(pathToFile + FILENAME);
+            FileInfo locationFile = new FileInfo(pathToFile + FILENAME);
 
             // If there is no file, there is nothing to delete.
-            if (appSettingsFile != null && appSettingsFile.Exists)
+            if (locationFile != null && locationFile.Exists)
             {
-                appSettingsFile.Delete();
+                locationFile.Delete();
             }
         }
 
