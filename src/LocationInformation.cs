@@ -66,7 +66,6 @@ namespace DORRELIO.FindLocation
             try
             {
                 string pathToLocateFile = string.Empty;
-                xs = null;
 
                 if (!pathToFile.EndsWith(@"\"))
                 {

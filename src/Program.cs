@@ -123,14 +123,6 @@ namespace DORRELIO.FindLocation
                     // GetWindowPlacement requires length to be set to the struct size before the
                     // call.
                     place.length = Marshal.SizeOf(place);
-                    POINTAPI MinPosition = new POINTAPI();
-                    MinPosition.x = 0;
-                    MinPosition.y = 0;
-                    RECT RCPosition = new RECT();
-                    RCPosition.bottom = 0;
-                    RCPosition.left = 0;
-                    RCPosition.right = 0;
-                    RCPosition.top = 0;
                     GetWindowPlacement(hWnd, ref place);
                     // Any state other than normal, minimized or maximized, is switched to restore
                     // before the window is brought to the front.
@@ -422,8 +414,6 @@ namespace DORRELIO.FindLocation
         {
             Update sync = new Update();
 
-            Update.UpdateQueryResults query = new Update.UpdateQueryResults();
-
             // Application desired  
             sync.ApplicationToRun = "FindLocation.exe";
 
@@ -441,7 +431,7 @@ namespace DORRELIO.FindLocation
             sync.SyncURL = SYNC_SERVER_URL;
 
             // This queries for the same application that UpdateApplication updates.
-            query = sync.QueryForUpdates();
+            Update.UpdateQueryResults query = sync.QueryForUpdates();
 
             if (query.UpdateSize > 0)
             {
@@ -455,8 +445,6 @@ namespace DORRELIO.FindLocation
             try
             {
                 Update sync = new Update();
-
-                Update.UpdateQueryResults query = new Update.UpdateQueryResults();
 
                 // Application desired  
                 sync.ApplicationToRun = "FindLocation.exe";
@@ -488,7 +476,7 @@ namespace DORRELIO.FindLocation
                 sync.SyncURL = SYNC_SERVER_URL;
 
 
-                query = sync.QueryForUpdates();
+                Update.UpdateQueryResults query = sync.QueryForUpdates();
 
                 // An empty result only shows a message. Nothing is downloaded.
                 if (query.UpdateSize > 0)
@@ -519,8 +507,7 @@ namespace DORRELIO.FindLocation
         /// </summary>
         public static void DisplayExceptionMessage(Exception ex, string functionName)
         {
-            Exception exception = null;
-            exception = ex;
+            Exception exception = ex;
             while (exception != null)
             {
                 StringBuilder exceptionMessage = new StringBuilder();

@@ -954,7 +954,6 @@ namespace DORRELIO.FindLocation
                     }
 
                     
-                    MyReason = 0;
                     // LastFindFlags is read as AddressFindResult bits; only LocationApproximated
                     // is checked below.
                     MyReason = (AddressFindResult)MyFinder.LastFindFlags;
