@@ -323,8 +323,8 @@ namespace DORRELIO.FindLocation
             // _startingLocation null.
             if( startingX != 0.0 && startingY != 0.0 )
             {
-                // LocationFix takes latitude first, as at 746, so Y is the latitude and X the
-                // longitude.
+                // LocationFix takes latitude first, as in the TGIS pick, so Y is the latitude and
+                // X the longitude.
                 this._startingLocation = new LocationFix(startingY, startingX);
             }
 

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace DORRELIO.FindLocation.Tests
 {
-    /// <summary>The settings file, the location file and the Setup dialog (issue 2's jobs).</summary>
+    /// <summary>The settings file, the location file and the Setup dialog.</summary>
     public class ApplicationTests
     {
         private static readonly string SettingsFile = Path.Combine(IO.GetExecutingDirectory(), "DORRELIO.FindLocation.Settings.xml");

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DORRELIO.FindLocation.Tests
 {
-    /// <summary>Choosing the receiver and /getGPSPointOnly (issue 3's jobs).</summary>
+    /// <summary>Choosing the receiver and /getGPSPointOnly.</summary>
     public class GpsTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DORRELIO.FindLocation.Tests
 {
-    /// <summary>Choose by Map, the hidden map pick and /verifyAddress against a map file (issue 4's jobs).</summary>
+    /// <summary>Choose by Map, the hidden map pick and /verifyAddress against a map file.</summary>
     public class MapTests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

@@ -13,8 +13,8 @@ using Xunit;
 namespace DORRELIO.FindLocation.Tests
 {
     /// <summary>
-    /// The hidden /useTGIS pick (issue 5), with the test answering in TGIS's place on its loopback
-    /// port, as a person's pick would have TGIS answer.
+    /// The hidden /useTGIS pick, with the test answering in TGIS's place on its loopback port, as a
+    /// person's pick would have TGIS answer.
     /// </summary>
     public class TgisTests
     {

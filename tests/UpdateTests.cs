@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DORRELIO.FindLocation.Tests
 {
-    /// <summary>Asking the sync server for updates (issue 6), against the server stand-in on loopback.</summary>
+    /// <summary>Asking the sync server for updates, against the server stand-in on loopback.</summary>
     public class UpdateTests
     {
         [Fact]
