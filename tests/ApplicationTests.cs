@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using DORRELIO.Enterprise.Core.CommonTools;
+using DORRELIO.ThinkGIS.TM4.Interop;
 using Xunit;
 
 namespace DORRELIO.FindLocation.Tests
@@ -21,7 +22,7 @@ namespace DORRELIO.FindLocation.Tests
             ApplicationSettings settings = new ApplicationSettings
             {
                 GPSInterface = Guid.NewGuid().ToString(), TM5MapFileLocation = "/maps/a.tma", TMProgramLocation = "/bin/tgis.exe",
-                XMLLocation = "/out", TGISIP = "127.0.0.1", WriteXML = true, TGISPort = 47411,
+                XMLLocation = "/out", TGISIP = "127.0.0.1", WriteXML = true, TGISPort = TM4Class.Port,
             };
             ApplicationSettings.Save(settings);
             ApplicationSettings loaded = ApplicationSettings.Load();
@@ -32,7 +33,7 @@ namespace DORRELIO.FindLocation.Tests
             Assert.Equal("/out", loaded.XMLLocation);
             Assert.Equal("127.0.0.1", loaded.TGISIP);
             Assert.True(loaded.WriteXML);
-            Assert.Equal(47411, loaded.TGISPort);
+            Assert.Equal(TM4Class.Port, loaded.TGISPort);
         }
 
         [Fact]
@@ -88,7 +89,7 @@ namespace DORRELIO.FindLocation.Tests
                     dialog.Controls["txtTGISPort"].Text = "not a port";
                     Assert.Throws<FormatException>(() => ((Button)dialog.Controls["btnSave"]).PerformClick());
                     Assert.True(dialog.Visible);
-                    dialog.Controls["txtTGISPort"].Text = "47411";
+                    dialog.Controls["txtTGISPort"].Text = TM4Class.Port.ToString();
                     ((Button)dialog.Controls["btnSave"]).PerformClick();
                 });
                 ApplicationSettings saved = ApplicationSettings.Load();
@@ -96,7 +97,7 @@ namespace DORRELIO.FindLocation.Tests
                 Assert.Equal("/maps/town.tma", saved.TM5MapFileLocation);
                 Assert.Equal("/tmp/out", saved.XMLLocation);
                 Assert.Equal("127.0.0.1", saved.TGISIP);
-                Assert.Equal(47411, saved.TGISPort);
+                Assert.Equal(TM4Class.Port, saved.TGISPort);
 
                 OnDialog<wfConfigureApplication>(() => ClickTools(main, "btnSetup"), dialog =>
                 {
